@@ -768,7 +768,7 @@ public partial class MainWindow : Window
         {
             Directory.CreateDirectory(Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppDataDir));
-            File.WriteAllText(LangPath, _lang, System.Text.Encoding.UTF8);
+            File.WriteAllText(LangPath, _lang, Encoding.UTF8);
         }
         catch { }
     }
@@ -793,7 +793,7 @@ public partial class MainWindow : Window
         Application.Current.Resources.MergedDictionaries.Add(dict);
 
         // The icon is read after the swap, so it comes from the newly loaded theme.
-        btnTheme.Content = (string)Application.Current.Resources["ThemeIcon"];
+        btnTheme.Content = Application.Current.Resources["ThemeIcon"];
 
         // Refresh language buttons colors for new theme
         UpdateLangButtons();
